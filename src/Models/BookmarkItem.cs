@@ -1,0 +1,71 @@
+using System.ComponentModel;
+
+namespace PDF_Filer.Models
+{
+    /// <summary>
+    /// One bookmark row from PdfHistory in viewerBM.db. Dapper fills it through the column aliases
+    /// MyFilePath, MyFilePage and MyFileMemo.
+    /// </summary>
+    public class BookmarkItem : INotifyPropertyChanged
+    {
+        /// <summary>
+        /// しおりに登録されているPDFファイルのフルパス
+        /// </summary>
+        private string _MyFilePath;
+        public string MyFilePath
+        {
+            get => _MyFilePath;
+
+            set
+            {
+                // Change notice fires only when the value really changes, so setting the same
+                // value again causes no rebinding.
+                if (_MyFilePath != value)
+                {
+                    _MyFilePath = value;
+                    OnPropertyChanged(nameof(MyFilePath));
+                }
+            }
+        }
+        /// <summary>
+        /// しおりに登録されているPDFファイルのページ数
+        /// </summary>
+        private int _MyFilePage;
+        public int MyFilePage
+        {
+            get => _MyFilePage;
+
+            set
+            {
+                if (_MyFilePage != value)
+                {
+                    _MyFilePage = value;
+                    OnPropertyChanged(nameof(MyFilePage));
+                }
+            }
+        }
+        /// <summary>
+        /// 登録したメモのタイトルに当たる
+        /// </summary>
+        private string _MyFileMemo;
+        public string MyFileMemo
+        {
+            get => _MyFileMemo;
+
+            set
+            {
+                if (_MyFileMemo != value)
+                {
+                    _MyFileMemo = value;
+                    OnPropertyChanged(nameof(MyFileMemo));
+                }
+            }
+        }
+
+        public event PropertyChangedEventHandler PropertyChanged;
+        protected void OnPropertyChanged(string propertyName)
+        {
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+        }
+    }
+}
