@@ -30,7 +30,6 @@ using System.Windows.Threading;
 using System.Xml.Linq;
 using Dapper;
 using PDF_Filer.Models;
-using PDF_Filer.Properties;
 using PdfiumViewer;
 using Button = System.Windows.Controls.Button;
 using Canvas = System.Windows.Controls.Canvas;
