@@ -166,8 +166,8 @@ namespace PDF_Filer.Models
         {
             SQLitePCL.Batteries_V2.Init();
 
-            // The folder is not created here, so CreateDatabase or ImportOldData must run first or
-            // Open fails.
+            // The folder is not created here; Page本棚's constructor creates it before calling this,
+            // because Open fails without it.
             using (var conn = new SqliteConnection("Data Source=" + WORK_AREA_DB + @"\PDF_Filer.db;Mode=ReadWriteCreate;"))
             {
                 //データベース接続を作る

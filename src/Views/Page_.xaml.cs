@@ -1049,7 +1049,7 @@ namespace PDF_Filer.Views
 
         private void BlogButton_Click(object sender, RoutedEventArgs e)
         {
-            Process.Start("https://blog.example/author/");
+            Process.Start(new ProcessStartInfo { FileName = "https://blog.example/author/", UseShellExecute = true });
         }
 
         private void Btnサムネイルの表示_Click(object sender, RoutedEventArgs e)

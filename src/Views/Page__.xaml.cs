@@ -27,7 +27,7 @@ namespace PDF_Filer.Views
     {
 	    ObservableCollection<MyItem> MyItems = new ObservableCollection<MyItem>();
 	    private readonly string AppName = "PDF FILER";
-	    private static readonly string WORK_AREA_DB = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + @"\UsakoDX\PDF_FILER";
+	    private static readonly string WORK_AREA_DB = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + @"\TalbeDex\PDF_FILER";
 	    private readonly string BaseDirectory = Environment.GetFolderPath(Environment.SpecialFolder.Desktop) + @"\PDF記事のまとめ";
 	    private readonly string APath_MyHeart = Path.GetFullPath(new Uri($@"Images/red_heart.ico", UriKind.Relative).ToString());
 	    private readonly string APath_MyHeart_Blank = Path.GetFullPath(new Uri($@"Images/blank_heart.ico", UriKind.Relative).ToString());
@@ -577,7 +577,7 @@ namespace PDF_Filer.Views
 	            {
 		            // Process.Start hands the string to the shell; an empty or unusable string
 		            // throws and is reported as an invalid URL.
-		            System.Diagnostics.Process.Start(latestURL);
+		            System.Diagnostics.Process.Start(new ProcessStartInfo { FileName = latestURL, UseShellExecute = true });
 	            }
 	            catch
 	            {
