@@ -1,6 +1,7 @@
 // Stand-in for the Windows Script Host object model (IWshRuntimeLibrary, a COM library that NuGet does not
 // serve). It holds only the shortcut reading that Models/_________.cs calls: the target of a .lnk file is read
-// from the file itself (Shell Link format, LinkInfo: local base path plus common path suffix). No COM.
+// from the file itself (Shell Link format, LinkInfo: local base path or network share, plus common path
+// suffix). No COM.
 using System;
 using System.Globalization;
 using System.IO;
@@ -29,7 +30,8 @@ namespace IWshRuntimeLibrary
                 if ((linkFlags & 0x02) == 0) return;                              // no LinkInfo
 
                 int headerSize = BitConverter.ToInt32(link, pos + 0x04);
-                bool hasLocalBasePath = (BitConverter.ToInt32(link, pos + 0x08) & 0x01) != 0;
+                int linkInfoFlags = BitConverter.ToInt32(link, pos + 0x08);
+                bool hasLocalBasePath = (linkInfoFlags & 0x01) != 0;
                 // Headers of 0x24 bytes or more also hold the two paths in UTF-16.
                 if (headerSize >= 0x24)
                 {
@@ -40,6 +42,15 @@ namespace IWshRuntimeLibrary
                 {
                     TargetPath = (hasLocalBasePath ? ReadAnsi(link, pos + BitConverter.ToInt32(link, pos + 0x10)) : "")
                         + ReadAnsi(link, pos + BitConverter.ToInt32(link, pos + 0x18));
+                }
+                // A link to a network share has no local base path: the share's NetName comes before the suffix.
+                if (!hasLocalBasePath && (linkInfoFlags & 0x02) != 0)
+                {
+                    int net = pos + BitConverter.ToInt32(link, pos + 0x14);   // CommonNetworkRelativeLink
+                    int netNameOffset = BitConverter.ToInt32(link, net + 0x08);
+                    string netName = netNameOffset > 0x14 ? ReadUnicode(link, net + BitConverter.ToInt32(link, net + 0x14))
+                        : ReadAnsi(link, net + netNameOffset);
+                    TargetPath = TargetPath.Length == 0 ? netName : netName + @"\" + TargetPath;
                 }
             }
 

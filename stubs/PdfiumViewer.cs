@@ -36,13 +36,14 @@ namespace PdfiumViewer
         private PdfDocument(byte[] bytes)
         {
             _bytes = bytes;
-            // One pixel a point, so the sizes read from this reader are in points.
-            _reader = DocLib.Instance.GetDocReader(bytes, new PageDimensions(1.0));
+            // A thousand pixels a point: the reader gives whole pixels, so the sizes are divided back to
+            // points and keep their fraction.
+            _reader = DocLib.Instance.GetDocReader(bytes, new PageDimensions(1000.0));
             PageCount = _reader.GetPageCount();
             for (int i = 0; i < PageCount; i++)
             {
                 using var page = _reader.GetPageReader(i);
-                PageSizes.Add(new SizeF(page.GetPageWidth(), page.GetPageHeight()));
+                PageSizes.Add(new SizeF(page.GetPageWidth() / 1000f, page.GetPageHeight() / 1000f));
             }
         }
 
