@@ -76,6 +76,7 @@ namespace PDF_Filer.Views
         private bool G_ズーム中 = false;
         private bool G_ページ切り替え中 = false;
         private string G_ファイルパス = "";
+        private string G_読み込みパス = "";
         private PdfDocument G_pdfDoc;
         private int G_ページ番号;
         private int G_ページ数;
@@ -660,7 +661,7 @@ namespace PDF_Filer.Views
                     _selectionRect.Width,
                     _selectionRect.Height);
 
-                TxtSelectionContent.Text = G_pdfDoc.GetPdfText(G_ページ番号);
+                TxtSelectionContent.Text = G_pdfDoc?.GetPdfText(G_ページ番号);
 
                 // 矩形は削除
                 canvas.Children.Clear();
@@ -759,9 +760,9 @@ namespace PDF_Filer.Views
                 if (container != null)
                 {
                     int index = LvDocument.Items.IndexOf(item);
-                    // The height is divided by the zoom here, but positions are multiplied by it
-                    // in ページ位置の再計算, so the two maps use different units after this runs.
-                    double height = container.ActualHeight / dpiY / G_ズーム倍率;
+                    // The height is multiplied by the zoom, as the positions are in ページ位置の再計算,
+                    // so both maps use the same units.
+                    double height = container.ActualHeight / dpiY * G_ズーム倍率;
 
                     G_ページ高さ[index] = height;
                 }
@@ -886,9 +887,10 @@ namespace PDF_Filer.Views
 
             if (G_pdfDoc != null)
             {
-                // The previous document is disposed before the new path is checked, so an empty
-                // path leaves G_pdfDoc pointing at a disposed document.
+                // The previous document is disposed before the new path is checked and the field
+                // is cleared, so an empty path or a failed load leaves no document to print.
                 G_pdfDoc.Dispose();
+                G_pdfDoc = null;
             }
 
             string documentPath = item.MyItemAPath;
@@ -906,6 +908,7 @@ namespace PDF_Filer.Views
             {
                 pdfDoc = await Task.Run(() => PdfDocument.Load(documentPathSJIS));
                 G_pdfDoc = pdfDoc;
+                G_読み込みパス = documentPathSJIS;
             }
             catch (Exception ex)
             {
@@ -922,6 +925,7 @@ namespace PDF_Filer.Views
                 {
                     pdfDoc = await Task.Run(() => PdfDocument.Load(documentPathTest));
                     G_pdfDoc = pdfDoc;
+                    G_読み込みパス = documentPathTest;
                 }
                 catch (Exception ex1)
                 {
@@ -1010,10 +1014,8 @@ namespace PDF_Filer.Views
             }
             catch
             {
-                // Any render or encode failure yields an empty BitmapImage rather than null, so
-                // the null check in the loading loop does not catch it and the page is still
-                // listed with a blank image.
-                return new BitmapImage();
+                // Any render or encode failure yields null, which the loading loop skips.
+                return null;
             }
 
         }
@@ -1100,10 +1102,11 @@ namespace PDF_Filer.Views
 
         public Bitmap RenderPageToBitmap(int pageIndex, int dpi)
         {
-            // Opens a second PdfDocument from the path so this can run on a worker thread without
-            // sharing G_pdfDoc; the document is disposed when the method returns, but the Bitmap
-            // it rendered is returned to the caller.
-            using var document = PdfDocument.Load(G_ファイルパス);
+            // Opens a second PdfDocument from the path that G_pdfDoc was loaded from (the converted
+            // path or the work copy) so this can run on a worker thread without sharing G_pdfDoc;
+            // the document is disposed when the method returns, but the Bitmap it rendered is
+            // returned to the caller.
+            using var document = PdfDocument.Load(G_読み込みパス);
             // PDF page sizes are in points at 72 per inch; at 300 DPI a 595-point page becomes 595
             // * 300 / 72 = 2479 pixels wide.
             int width = (int)(document.PageSizes[pageIndex].Width * dpi / 72f);
@@ -1121,7 +1124,7 @@ namespace PDF_Filer.Views
                 ThumbnailPreviewImage.Source = item.Image;
                 ThumbnailPreviewPopup.IsOpen = true;
 
-                var highBmp = await Task.Run(() =>
+                using var highBmp = await Task.Run(() =>
                 {
                     return RenderPageToBitmap(item.PageIndex, 300);
                 });
@@ -1229,9 +1232,9 @@ namespace PDF_Filer.Views
 
         private void プリンターで印刷(string filePath)
         {
-            Bitmap imageToPrint = new Bitmap(filePath);
+            using Bitmap imageToPrint = new Bitmap(filePath);
 
-            PrintDocument printDoc = new PrintDocument();
+            using PrintDocument printDoc = new PrintDocument();
             printDoc.PrintPage += (sender, e) =>
             {
                 e.Graphics.DrawImage(imageToPrint, e.MarginBounds);

@@ -363,8 +363,10 @@ namespace PDF_Filer.Views
 			    DB_登録パスの移動(oldAPath, Directory.GetParent(oldAPath)?.ToString() + $@"\{newTitle}" + extension, URL情報, heart);
 
 		    }
-		    catch
+		    catch (Exception ex)
 		    {
+			    MessageBox.Show("名前の変更に失敗しました。\n" + ex.Message, AppName, MessageBoxButton.OK, MessageBoxImage.Error);
+			    return;
 		    }
 
 
@@ -400,6 +402,12 @@ namespace PDF_Filer.Views
 
 			MyItem item = (MyItem)文章ListBox.SelectedItem;
             folderName = folderName + $"\\" + System.IO.Path.GetFileName(item.MyItemAPath);
+            // Closing the dialog without choosing, or choosing the file's own folder, leaves
+            // nothing to move.
+            if (string.Equals(folderName, oldAPath, StringComparison.OrdinalIgnoreCase))
+            {
+                return;
+            }
 	        var URL情報 = GetURL情報(oldAPath);
 	        
 
@@ -425,7 +433,7 @@ namespace PDF_Filer.Views
 			MyItem item = (MyItem)文章ListBox.SelectedItem;
 	        // Only the file goes to the recycle bin; its heart and URL rows stay in the database
 	        // under the old path.
-	        Microsoft.VisualBasic.FileIO.FileSystem.DeleteFile((MyItems[文章ListBox.SelectedIndex]).MyItemAPath, UIOption.OnlyErrorDialogs, RecycleOption.SendToRecycleBin);
+	        Microsoft.VisualBasic.FileIO.FileSystem.DeleteFile((MyItems[文章ListBox.SelectedIndex]).MyItemAPath, UIOption.OnlyErrorDialogs, RecycleOption.SendToRecycleBin, UICancelOption.DoNothing);
 	        MyItems.Remove(item);
 			// The list is rebuilt from disk, so the Remove above is only an immediate visual
 			// update.

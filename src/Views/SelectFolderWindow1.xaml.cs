@@ -29,8 +29,9 @@ namespace PDF_Filer.Views
 
             選択されたフォルダー = MyPath;
 
-            // If the root folder does not exist, GetDirectories throws here. Only
+            // The root folder is created if it does not exist, so GetDirectories can read it. Only
             // UnauthorizedAccessException is caught, and only below the root.
+            Directory.CreateDirectory(MyPath);
             DirectoryInfo parentDirectory = new DirectoryInfo(MyPath);
             Dto parentDto = new Dto(parentDirectory.Name, parentDirectory.FullName);
             _dtos.Add(parentDto);
@@ -91,7 +92,15 @@ namespace PDF_Filer.Views
             }
             // The new folder goes under the selected folder. The window closes afterwards, so the
             // tree is not refreshed.
-            FS.CreateDirectory(選択されたフォルダー + "\\" + 新規フォルダ名);
+            try
+            {
+                FS.CreateDirectory(選択されたフォルダー + "\\" + 新規フォルダ名);
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show("フォルダを作成できませんでした。\n" + ex.Message, AppName, MessageBoxButton.OK, MessageBoxImage.Error);
+                return;
+            }
             this.Close();
         }
 
@@ -103,8 +112,8 @@ namespace PDF_Filer.Views
                 return; // 削除しない
             }
             // The folder goes to the recycle bin rather than being deleted outright. AllDialogs
-            // shows the shell's own progress and error dialogs.
-            FS.DeleteDirectory(選択されたフォルダー, Microsoft.VisualBasic.FileIO.UIOption.AllDialogs, Microsoft.VisualBasic.FileIO.RecycleOption.SendToRecycleBin);
+            // shows the shell's own progress and error dialogs; cancelling in them does nothing.
+            FS.DeleteDirectory(選択されたフォルダー, Microsoft.VisualBasic.FileIO.UIOption.AllDialogs, Microsoft.VisualBasic.FileIO.RecycleOption.SendToRecycleBin, Microsoft.VisualBasic.FileIO.UICancelOption.DoNothing);
             this.Close();
         }
     }
