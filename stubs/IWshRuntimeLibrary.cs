@@ -1,5 +1,5 @@
 // Stand-in for the Windows Script Host object model (IWshRuntimeLibrary, a COM library that NuGet does not
-// serve). It holds only the shortcut reading that Models/_________.cs calls: the target of a .lnk file is read
+// serve). It holds only the shortcut reading that Models/ファイルを取得する.cs calls: the target of a .lnk file is read
 // from the file itself (Shell Link format, LinkInfo: local base path or network share, plus common path
 // suffix). No COM.
 using System;

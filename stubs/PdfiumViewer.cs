@@ -1,5 +1,5 @@
 // Stand-in for the PdfiumViewer library, which NuGet does not serve. It holds only the members that
-// Views/Page_.xaml.cs calls, and hands the PDF work on to Docnet.Core (pdfium).
+// Views/Page本.xaml.cs calls, and hands the PDF work on to Docnet.Core (pdfium).
 using Docnet.Core;
 using Docnet.Core.Models;
 using Docnet.Core.Readers;
