@@ -423,11 +423,11 @@ namespace PDF_Filer.Views
                 dpiYZure = 96.0 * source.CompositionTarget.TransformToDevice.M22;
             }
 
-            double adapexXZure = dpiXZure / 96.0;
-            double adapexYZure = dpiYZure / 96.0;
+            double dpiScaleX = dpiXZure / 96.0;
+            double dpiScaleY = dpiYZure / 96.0;
 
             // Zoom倍率比を使って調整
-            double scrollOffsetX = (MainScrollViewer.HorizontalOffset + マウス位置.X * adapexXZure) * (新倍率 / oldZoom) - マウス位置.X * adapexXZure;
+            double scrollOffsetX = (MainScrollViewer.HorizontalOffset + マウス位置.X * dpiScaleX) * (新倍率 / oldZoom) - マウス位置.X * dpiScaleX;
             MainScrollViewer.ScrollToHorizontalOffset(scrollOffsetX);
 
 
@@ -456,11 +456,11 @@ namespace PDF_Filer.Views
             {
                 ページ位置の再計算();
                 ページ高さの再取得();
-                ページ判定ロジックだけを別メソッド();
+                ページ番号の判定();
             }, DispatcherPriority.Loaded);
         }
 
-        private void ページ判定ロジックだけを別メソッド()
+        private void ページ番号の判定()
         {
             // Skipped while a zoom or page switch is in progress, because positions measured then
             // do not match the final layout.
@@ -474,13 +474,6 @@ namespace PDF_Filer.Views
             var source = PresentationSource.FromVisual(this);
             Matrix m = source?.CompositionTarget.TransformToDevice ?? Matrix.Identity;
             double dpiY = m.M22;
-            double G_ズーム倍率 =
-                (ZoomContainer.LayoutTransform is ScaleTransform zoomScale)
-                ? zoomScale.ScaleY
-                : 1.0;
-
-            // スクロールの縦位置をスケール調整
-            double scrollY = MainScrollViewer.VerticalOffset / dpiY / G_ズーム倍率;
 
             // 中央Yを反映（必要なら）
             double viewportCenterYPixel = MainScrollViewer.VerticalOffset + MainScrollViewer.ViewportHeight / 2f;
@@ -674,10 +667,10 @@ namespace PDF_Filer.Views
             if (Keyboard.IsKeyDown(Key.LeftCtrl) || Keyboard.IsKeyDown(Key.RightCtrl))
             {
                 // Ctrl + ホイール： ズーム
-                double newScale = e.Delta > 0 ? ズームステップ : -0.1;
+                double zoomStep = e.Delta > 0 ? ズームステップ : -ズームステップ;
                 Point pos = e.GetPosition(MainScrollViewer);
 
-                double 新ズーム倍率 = Math.Max(Math.Min(G_ズーム倍率 + newScale, ズーム最大値), ズーム最小値);
+                double 新ズーム倍率 = Math.Max(Math.Min(G_ズーム倍率 + zoomStep, ズーム最大値), ズーム最小値);
 
                 ズーム更新(新ズーム倍率, pos);
                 e.Handled = true;
@@ -748,7 +741,7 @@ namespace PDF_Filer.Views
             var source = PresentationSource.FromVisual(this);
             Matrix m = source?.CompositionTarget.TransformToDevice ?? Matrix.Identity;
             double dpiY = m.M22;
-            double G_ズーム倍率 =
+            double actualZoom =
                 (ZoomContainer.LayoutTransform is ScaleTransform zoomScale)
                 ? zoomScale.ScaleY
                 : 1.0;
@@ -762,7 +755,7 @@ namespace PDF_Filer.Views
                     int index = LvDocument.Items.IndexOf(item);
                     // The height is multiplied by the zoom, as the positions are in ページ位置の再計算,
                     // so both maps use the same units.
-                    double height = container.ActualHeight / dpiY * G_ズーム倍率;
+                    double height = container.ActualHeight / dpiY * actualZoom;
 
                     G_ページ高さ[index] = height;
                 }
@@ -822,7 +815,7 @@ namespace PDF_Filer.Views
             (PresentationSource.FromVisual(this) as HwndSource)?.AddHook(WndProc);
         }
 
-        public void 補正処理()	// 補正処理追加
+        public void 補正処理()
         {
             var source = PresentationSource.FromVisual(this);
             Matrix m = source?.CompositionTarget.TransformToDevice ?? Matrix.Identity;
@@ -916,16 +909,16 @@ namespace PDF_Filer.Views
                 // When loading by the Shift-JIS path fails, the file is copied to a fixed name in
                 // the work folder and loaded from there; an earlier copy is deleted first because
                 // File.Copy does not overwrite.
-                string documentPathTest = WORK_AREA_DB + "\\test.pdf";
-                if (File.Exists(documentPathTest))
-                    File.Delete(documentPathTest);
-                File.Copy(documentPath, documentPathTest);
+                string documentPathCopy = WORK_AREA_DB + "\\test.pdf";
+                if (File.Exists(documentPathCopy))
+                    File.Delete(documentPathCopy);
+                File.Copy(documentPath, documentPathCopy);
 
                 try
                 {
-                    pdfDoc = await Task.Run(() => PdfDocument.Load(documentPathTest));
+                    pdfDoc = await Task.Run(() => PdfDocument.Load(documentPathCopy));
                     G_pdfDoc = pdfDoc;
-                    G_読み込みパス = documentPathTest;
+                    G_読み込みパス = documentPathCopy;
                 }
                 catch (Exception ex1)
                 {
@@ -1182,7 +1175,7 @@ namespace PDF_Filer.Views
             Process.Start(psi);
         }
 
-        private void BtnCleartSelectionContent_Click(object sender, RoutedEventArgs e)
+        private void BtnClearSelectionContent_Click(object sender, RoutedEventArgs e)
         {
             TxtSelectionContent.Text = string.Empty;
         }
@@ -1213,7 +1206,7 @@ namespace PDF_Filer.Views
             }
 
         }
-        private void Btn現在頁の印刷2_Click(object sender, RoutedEventArgs e)
+        private void Btn現在頁の画像印刷_Click(object sender, RoutedEventArgs e)
         {
             var image = ページの取得(G_ページ番号, G_pdfDoc);
 
