@@ -32,7 +32,7 @@ namespace PDF_Filer.Models
             if (Path.GetExtension(path).ToLower() == ".lnk")
             {
                 var shell = new WshShell();
-                path = ((IWshShortcut)shell.CreateShortcut(path)).TargetPath.ToString();
+                path = ((IWshShortcut)shell.CreateShortcut(path)).TargetPath;
             }
 
             return path;

@@ -590,7 +590,6 @@ namespace PDF_Filer.Views
                 // ZoomContainer で絶対位置（ズーム拡大前の位置）
                 Point positionY = image.TranslatePoint(new Point(0, 0), ZoomContainer);
 
-                double G_仮の倍率 = (ZoomContainer.LayoutTransform as ScaleTransform)?.ScaleY ?? 1.0;
                 if (ZoomContainer.LayoutTransform is ScaleTransform actualZoom)
                 {
                     Console.WriteLine($"zoomScale = {actualZoom.ScaleY}");
@@ -600,12 +599,7 @@ namespace PDF_Filer.Views
                     Console.WriteLine("警告: LayoutTransform が ScaleTransform ではない");
                 }
 
-
-                // The value read from the transform is overwritten here, so the stored field
-                // G_ズーム倍率 is what actually scales the positions.
-                G_仮の倍率 = G_ズーム倍率;
-
-                Console.WriteLine($"ページ位置の再計算：zoomScale = {G_仮の倍率}, G_倍率 = {G_ズーム倍率})");
+                Console.WriteLine($"ページ位置の再計算：zoomScale = {G_ズーム倍率}, G_倍率 = {G_ズーム倍率})");
                 // Position and height are stored in DIPs divided by the device scale and
                 // multiplied by the zoom; with scale 1.5, zoom 2 and a TranslatePoint Y of 900,
                 // the stored top is 900 / 1.5 * 2 = 1200.
@@ -648,12 +642,6 @@ namespace PDF_Filer.Views
 
             if (_selectionRect != null)
             {
-                new Rect(
-                    Canvas.GetLeft(_selectionRect),
-                    Canvas.GetTop(_selectionRect),
-                    _selectionRect.Width,
-                    _selectionRect.Height);
-
                 TxtSelectionContent.Text = G_pdfDoc?.GetPdfText(G_ページ番号);
 
                 // 矩形は削除
@@ -935,7 +923,7 @@ namespace PDF_Filer.Views
                 }
             }
             G_ページ番号 = 0;
-            G_ページ数 = (int)G_pdfDoc.PageCount;
+            G_ページ数 = G_pdfDoc.PageCount;
 
             try
             {
@@ -1212,11 +1200,10 @@ namespace PDF_Filer.Views
 
             string filePath = WORK_AREA_DB + "\\copy" + ".pdf";
 
-            BitmapSource temp = image;
             var encoder = new PngBitmapEncoder();
             using (var fileStream = new FileStream(filePath, FileMode.Create))
             {
-                encoder.Frames.Add(BitmapFrame.Create(temp));
+                encoder.Frames.Add(BitmapFrame.Create(image));
                 encoder.Save(fileStream);
             }
 
@@ -1332,9 +1319,8 @@ namespace PDF_Filer.Views
                     if (v == null)
                         return;
 
-                    string タイトル = v.タイトル.ToString();
-                    int 開始頁 = int.Parse(v.開始頁.ToString());
-                    int 終了頁 = int.Parse(v.終了頁.ToString());
+                    int 開始頁 = int.Parse(v.開始頁);
+                    int 終了頁 = int.Parse(v.終了頁);
                     // Pages out of range throw into the catch below, which shows the warning
                     // instead of printing.
                     if (開始頁 < 0)

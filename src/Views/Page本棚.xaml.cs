@@ -29,8 +29,8 @@ namespace PDF_Filer.Views
 	    private readonly string AppName = "PDF FILER";
 	    private static readonly string WORK_AREA_DB = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + @"\TalbeDex\PDF_FILER";
 	    private readonly string BaseDirectory = Environment.GetFolderPath(Environment.SpecialFolder.Desktop) + @"\PDF記事のまとめ";
-	    private readonly string APath_MyHeart = Path.GetFullPath(new Uri($@"Images/red_heart.ico", UriKind.Relative).ToString());
-	    private readonly string APath_MyHeart_Blank = Path.GetFullPath(new Uri($@"Images/blank_heart.ico", UriKind.Relative).ToString());
+	    private readonly string APath_MyHeart = Path.GetFullPath("Images/red_heart.ico");
+	    private readonly string APath_MyHeart_Blank = Path.GetFullPath("Images/blank_heart.ico");
 		public Page本棚()
         {
             InitializeComponent();
@@ -49,8 +49,7 @@ namespace PDF_Filer.Views
 
 		/// <summary>
 		/// Re-keys a file's URL and heart rows from oldAPath to newAPath by deleting the old row
-		/// and writing a new one. It reads the list selection, so it must run while an item is
-		/// selected; the MY_HEART table is not created here and must already exist.
+		/// and writing a new one. The MY_HEART table is not created here and must already exist.
 		/// </summary>
 		private void DB_URL情報の移動(string oldAPath, string newAPath, string infoURL, bool heart)
 	    {
@@ -71,9 +70,6 @@ namespace PDF_Filer.Views
 
 			    using (var command = connection.CreateCommand())
 			    {
-				    // Indexes MyItems by the selection index, so this throws if nothing is
-				    // selected when the method runs.
-				    var target = (MyItems[文章ListBox.SelectedIndex]).MyItemAPath;
 				    command.CommandText =
 					    @"DELETE FROM [MY_URL] WHERE [TextAPath] = ($oldAPath)";
 
@@ -85,7 +81,6 @@ namespace PDF_Filer.Views
 
 			    using (var command = connection.CreateCommand())
 			    {
-				    var target = (MyItems[文章ListBox.SelectedIndex]).MyItemAPath;
 				    command.CommandText =
 					    @"REPLACE INTO [MY_URL]([TextAPath],[TextURL]) VALUES (($target),($text))";
 
@@ -102,7 +97,6 @@ namespace PDF_Filer.Views
 
 			    using (var command = connection.CreateCommand())
 			    {
-				    var target = (MyItems[文章ListBox.SelectedIndex]).MyItemAPath;
 				    command.CommandText =
 					    @"DELETE FROM [MY_HEART] WHERE [TextAPath] = ($oldAPath)";
 
@@ -114,7 +108,6 @@ namespace PDF_Filer.Views
 
 		    using (var command = connection.CreateCommand())
 		    {
-			    var target = (MyItems[文章ListBox.SelectedIndex]).MyItemAPath;
 			    command.CommandText =
 				    @"REPLACE INTO [MY_HEART]([TextAPath],[BoolHEART]) VALUES (($target),($bool))";
 
@@ -153,7 +146,6 @@ namespace PDF_Filer.Views
 
 			    using (var command = connection.CreateCommand())
 			    {
-				    var target = (MyItems[文章ListBox.SelectedIndex]).MyItemAPath;
 				    command.CommandText =
 					    @"DELETE FROM [MY_URL] WHERE [TextAPath] = ($oldAPath)";
 
@@ -178,7 +170,6 @@ namespace PDF_Filer.Views
 
 			    using (var command = connection.CreateCommand())
 			    {
-				    var target = (MyItems[文章ListBox.SelectedIndex]).MyItemAPath;
 				    command.CommandText =
 					    @"DELETE FROM [MY_HEART] WHERE [TextAPath] = ($oldAPath)";
 
@@ -190,7 +181,6 @@ namespace PDF_Filer.Views
 
 			    using (var command = connection.CreateCommand())
 			    {
-				    var target = (MyItems[文章ListBox.SelectedIndex]).MyItemAPath;
 				    command.CommandText =
 					    @"REPLACE INTO [MY_HEART]([TextAPath],[BoolHEART]) VALUES (($target),($bool))";
 
@@ -207,7 +197,7 @@ namespace PDF_Filer.Views
 	    private void ハートを付けるMenuItem_Click(object sender, RoutedEventArgs e)
 	    {
 		    if (文章ListBox.SelectedIndex == -1) return;
-		    MyItem item = new MyItem();
+		    MyItem item;
 		    using (var connection = new SqliteConnection("Data Source=" + WORK_AREA_DB + "\\PDF_Filer.db"))
 		    {
 			    connection.Open();
@@ -242,7 +232,7 @@ namespace PDF_Filer.Views
 		    // expected to refresh the icon through the binding.
 		    foreach (var myItem in MyItems)
 		    {
-			    if ((object)myItem == item)
+			    if (myItem == item)
 			    {
 				    myItem.MyItemHeart = APath_MyHeart;
 				}
@@ -253,7 +243,7 @@ namespace PDF_Filer.Views
 	    private void ハートをはずすMenuItem_Click(object sender, RoutedEventArgs e)
 	    {
 		    if (文章ListBox.SelectedIndex == -1) return;
-		    MyItem item = new MyItem();
+		    MyItem item;
 		    using (var connection = new SqliteConnection("Data Source=" + WORK_AREA_DB + "\\PDF_Filer.db"))
 		    {
 			    connection.Open();
@@ -288,7 +278,7 @@ namespace PDF_Filer.Views
 
 		    foreach (var myItem in MyItems)
 		    {
-			    if ((object)myItem == item)
+			    if (myItem == item)
 			    {
 				    myItem.MyItemHeart = APath_MyHeart_Blank;
 			    }
@@ -309,7 +299,6 @@ namespace PDF_Filer.Views
 
 			    using (var command = connection.CreateCommand())
 			    {
-				    var target = (MyItems[文章ListBox.SelectedIndex]).MyItemAPath;
 				    command.CommandText =
 					    @"SELECT * FROM [MY_URL] WHERE [TextAPath] = ($text)";
 
@@ -330,8 +319,7 @@ namespace PDF_Filer.Views
 	    private void 名前を変えるMenuItem_Click(object sender, RoutedEventArgs e)
 	    {
 		    if (文章ListBox.SelectedIndex == -1) return;
-		    MyItem item = new MyItem();
-		    item = (MyItem)文章ListBox.SelectedItem;
+		    MyItem item = (MyItem)文章ListBox.SelectedItem;
 		    var oldAPath = item.MyItemAPath;
 		    // The heart flag and the URL are read under the old path before the rename, because
 		    // the database rows are still keyed on it.
@@ -359,7 +347,7 @@ namespace PDF_Filer.Views
 		    {
 			    // RenameFile takes a bare file name, so the extension is added back; for example
 			    // "a.pdf" renamed to "b" becomes "b.pdf" in the same folder.
-			    Microsoft.VisualBasic.FileIO.FileSystem.RenameFile(oldAPath, $"{newTitle}" + extension);
+			    Microsoft.VisualBasic.FileIO.FileSystem.RenameFile(oldAPath, newTitle + extension);
 			    DB_登録パスの移動(oldAPath, Directory.GetParent(oldAPath)?.ToString() + $@"\{newTitle}" + extension, URL情報, heart);
 
 		    }
@@ -372,14 +360,14 @@ namespace PDF_Filer.Views
 
 		    // Built from the item's old path, for example C:\x\a.pdf with title b gives
 		    // C:\x\b.pdf.
-		    var newAPath = Path.GetDirectoryName(item.MyItemAPath) + @"\" + $"{newTitle}" + Path.GetExtension(item.MyItemAPath);
+		    var newAPath = Path.GetDirectoryName(item.MyItemAPath) + @"\" + newTitle + Path.GetExtension(item.MyItemAPath);
 
 			foreach (var myItem in MyItems)
 			{
 				if (myItem.MyItemAPath == item.MyItemAPath)
 				{
 					item.MyItemAPath = newAPath;
-					item.MyItemTitle = $"{newTitle}";
+					item.MyItemTitle = newTitle;
 				}
 			}
 	    }
@@ -444,7 +432,7 @@ namespace PDF_Filer.Views
         {
 	        if (文章ListBox.SelectedIndex == -1) return;
 
-			MyItem item = new MyItem();
+			MyItem item;
             using (var connection = new SqliteConnection("Data Source=" + WORK_AREA_DB + "\\PDF_Filer.db"))
             {
 	            connection.Open();
@@ -548,7 +536,7 @@ namespace PDF_Filer.Views
         private void URLに飛ぶMenuItem_Click(object sender, RoutedEventArgs e)
 		{
 	        if (文章ListBox.SelectedIndex == -1) return;
-            MyItem item = new MyItem();
+            MyItem item;
             using (var connection = new SqliteConnection("Data Source=" + WORK_AREA_DB + "\\PDF_Filer.db"))
             {
 	            connection.Open();
@@ -599,7 +587,6 @@ namespace PDF_Filer.Views
         {
 	        var selectFolderWindow = new SelectFolderWindow1();
 	        selectFolderWindow.ShowDialog();
-	        string folderName = Application.Current.Properties["選択フォルダー"].ToString();
 	        SearchTextBox.Text = "";
 			SearchButton_Click(null, null);
         }
@@ -609,12 +596,7 @@ namespace PDF_Filer.Views
         /// </summary>
         private bool 対応ファイルか(string file)
         {
-            var flag = false;
-            if (Path.GetExtension(file).ToLower() == ".pdf")
-            {
-                flag = true;
-            }
-            return (flag);
+            return Path.GetExtension(file).ToLower() == ".pdf";
         }
         /// <summary>
         /// Lists only the top level of the chosen folder with no heart icons set; callers fill in
