@@ -1198,7 +1198,7 @@ namespace PDF_Filer.Views
         {
             var image = ページの取得(G_ページ番号, G_pdfDoc);
 
-            string filePath = WORK_AREA_DB + "\\copy" + ".pdf";
+            string filePath = WORK_AREA_DB + "\\copy.png";
 
             var encoder = new PngBitmapEncoder();
             using (var fileStream = new FileStream(filePath, FileMode.Create))
@@ -1219,8 +1219,6 @@ namespace PDF_Filer.Views
             {
                 e.Graphics.DrawImage(imageToPrint, e.MarginBounds);
             };
-
-            BitmapImage image = new BitmapImage(new Uri(filePath));
 
             // プリンターの設定を選択するダイアログ
             System.Windows.Controls.PrintDialog printDialog = new System.Windows.Controls.PrintDialog();
