@@ -958,9 +958,9 @@ namespace PDF_Filer.Views
         private void しおりの一覧の表示()
         {
             G_Bookmark一覧.Clear();
-            foreach (BookmarkItem memo in DB操作.Bookmark一覧の読み込み(G_ファイルパス))
+            foreach (BookmarkItem bookmark in DB操作.Bookmark一覧の読み込み(G_ファイルパス))
             {
-                G_Bookmark一覧.Add(memo);
+                G_Bookmark一覧.Add(bookmark);
             }
         }
 
@@ -1274,9 +1274,9 @@ namespace PDF_Filer.Views
 
         private void LvBookmark_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            if (LvBookmarkList.SelectedItem is BookmarkItem memo)
+            if (LvBookmarkList.SelectedItem is BookmarkItem bookmark)
             {
-                G_ページ番号 = memo.MyFilePage - 1;
+                G_ページ番号 = bookmark.MyFilePage - 1;
                 Jump(G_ページ番号);
             }
             LvBookmarkList.SelectedIndex = -1;

@@ -611,10 +611,10 @@ namespace PDF_Filer.Views
             {
 	            if (対応ファイルか(file))
 	            {
-		            MyItem items = new MyItem();
-		            items.MyItemAPath = file;
-		            items.MyItemTitle = Path.GetFileNameWithoutExtension(file);
-		            MyItems.Add(items);
+		            MyItem item = new MyItem();
+		            item.MyItemAPath = file;
+		            item.MyItemTitle = Path.GetFileNameWithoutExtension(file);
+		            MyItems.Add(item);
 	            }
             }
         }
